@@ -738,7 +738,7 @@ namespace ConConnect
                 }
                 else
                 {
-                    ClickToDialWindow clicktodialform = this as ClickToDialWindow;
+                    ClickToDialWindow clicktodialform = (object)this as ClickToDialWindow;
                     if (clicktodialform != null)
                     {
                         Mouse.OverrideCursor = Cursors.Wait;

@@ -7,7 +7,6 @@ using System.Windows.Threading;
 using ConConnect.Services.ConnectionStatus;
 using System.Threading.Tasks;
 using NLog;
-using ConConnect.Services.Clipboard;
 using ConConnect.Services.AltatecCommunications;
 using ConConnect.Windows;
 

@@ -1,4 +1,3 @@
-using ConConnect.Logger;
 using System.Collections.Specialized;
 using System.Drawing;
 using System.IO;

@@ -1,6 +1,5 @@
 using ConConnect.Interfaces;
 using ConConnect.Models;
-using ConConnect.Logger;
 using Newtonsoft.Json;
 using System;
 using System.Configuration;

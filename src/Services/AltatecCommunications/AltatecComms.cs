@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using ConConnect.Models;
 using ConConnect.Services.AltatecCommunications.AltatecErrors;
-using ConConnect.Utilities;
 
 
 namespace ConConnect.Services.AltatecCommunications

@@ -1,4 +1,3 @@
-using ConConnect.Models.DataContracts;
 using ConConnect.Services.AltatecCommunications.AltatecErrors;
 using NLog;
 using System.Windows.Controls;
