@@ -201,4 +201,16 @@ namespace ConConnect
         public int id { get; set; }
 
     }
+    [ExcludeFromCodeCoverage]
+    class data
+    {
+    }
+    [ExcludeFromCodeCoverage]
+    class ErrorResponse
+    {
+        public string type { get; set; }
+        public string request { get; set; }
+        public string status { get; set; }
+        public string error { get; set; }
+    }
 }
