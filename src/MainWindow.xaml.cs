@@ -61,6 +61,7 @@ namespace ConConnect
             InitializeComponent();
 
             router = new Router(this, connectionManager);
+            router.altatecComms = new Services.AltatecCommunications.AltatecComms(new Services.AltatecCommunications.AltatecXmlParser());
             Topmost = false;
             this.ConnectButton.Content = DynamicStrings.ConnectToContactCentre;
             CallButton.Visibility = Visibility.Hidden;

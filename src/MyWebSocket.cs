@@ -295,6 +295,36 @@ namespace ConConnect
             return retVal;
         }
 
+        /// <summary>
+        /// Fetches the ALTATEC connection details with the login token and hands them to the
+        /// router. A failure is reported, but the contact-centre session goes on without them.
+        /// </summary>
+        private void RequestAltatecDetails()
+        {
+            try
+            {
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(endpointManager.GetHttpsAddress() + Properties.Settings.Default.AltatecDetailsPath);
+                request.Method = "GET";
+                request.Timeout = Properties.Settings.Default.LogonTimeoutMillis;
+                request.Headers.Add("Authorization", "Bearer " + m_token);
+
+                AltatecDetailsResponse details;
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+                using (StreamReader sr = new StreamReader(response.GetResponseStream()))
+                {
+                    details = JsonConvert.DeserializeObject<AltatecDetailsResponse>(sr.ReadToEnd());
+                }
+
+                router.displayScreenPopOnAnswer = details.displayScreenPopOnAnswer;
+                router.SetConnectionDetails(details.supplierId, details.altatecOrganisationId, details.environmentEndpoint);
+            }
+            catch (Exception e)
+            {
+                Logger.GenLogger.Warn(e, "Could not obtain ALTATEC connection details");
+                connectionManager.ContactCentreConnectionStatusChanged(ContactCentreConnectionStatus.CouldNotObtainConnectionDetails);
+            }
+        }
+
         private bool ConnectWebSocket()
         {
             Logger.GenLogger.Info("Connecting the websocket :");
@@ -452,6 +482,12 @@ namespace ConConnect
                 else
                 {
                     TrayNotificationService.ClearNotification();
+
+                    if (!altatecDetailsRequested)
+                    {
+                        altatecDetailsRequested = true;
+                        RequestAltatecDetails();
+                    }
 
                     // Now the WEB socket part
                     if (!SetupWebSocket() || forceCancel)

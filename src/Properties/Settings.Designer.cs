@@ -67,6 +67,15 @@ namespace ConConnect.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("/api/v1/altatec-details")]
+        public string AltatecDetailsPath {
+            get {
+                return ((string)(this["AltatecDetailsPath"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("1800")]
         public int RefreshIntervalSeconds {
             get {

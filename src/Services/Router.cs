@@ -63,8 +63,37 @@ namespace ConConnect.Services
             }
 
             connectedOk = true;
+            InitialiseAltatec();
             ClickToDialWindow = new ClickToDialWindow(m_ws, this, this.altatecComms, this.connectionManager);
             mainWindow.HideMainWindowAfterSuccessfulConnection();
+        }
+
+        /// <summary>
+        /// Reports each step of the ALTATEC start to the status circles. The Call and Search
+        /// buttons lead only to the ALTATEC windows, so they appear only once it has started.
+        /// </summary>
+        private void InitialiseAltatec()
+        {
+            connectionManager.AltatecConnectionStatusChanged(AltatecConnectionStatus.Initialising);
+            AltatecOutcome outcome = altatecComms.InitialiseAltatec();
+            if (outcome.success)
+            {
+                connectionManager.AltatecConnectionStatusChanged(AltatecConnectionStatus.Initialised);
+                mainWindow.CallButton.Visibility = Visibility.Visible;
+                mainWindow.SearchTaskbarButton.Visibility = Visibility.Visible;
+            }
+            else if (outcome.altatecErrorDetails.errorType == AltatecErrorType.MissingConnectionDetails)
+            {
+                connectionManager.AltatecConnectionStatusChanged(AltatecConnectionStatus.MissingConnectionDetails);
+            }
+            else if (outcome.altatecErrorDetails.errorType == AltatecErrorType.InitializeFailed)
+            {
+                connectionManager.AltatecConnectionStatusChanged(AltatecConnectionStatus.ConnectionFailed);
+            }
+            else
+            {
+                connectionManager.AltatecConnectionStatusChanged(AltatecConnectionStatus.InitialisationFailed);
+            }
         }
 
         /// <summary>

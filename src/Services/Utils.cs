@@ -92,6 +92,13 @@ namespace ConConnect.Services
 					// handshake can complete.
 					await SafeDisconnectWebSocket(ws);
 					SafeCancelToken(cancellationTokenSource);
+
+					// The ALTATEC session is closed only if InitializeWithID opened one.
+					AltatecCommunications.AltatecComms altatecComms = window is MainWindow ? GetFieldValue<Router>(window, "router")?.altatecComms : null;
+					if (!string.IsNullOrEmpty(altatecComms?.sessionID as string))
+					{
+						altatecComms.LogOutAltatec();
+					}
 				}
             }
 			catch (Exception ex)
