@@ -388,6 +388,10 @@ namespace ConConnect
                                 // This runs on every tick while connected, not only on the change
                                 // into Connected. The same is true of the version check below.
                                 router.HandleSuccessfulConnection(m_ws);
+                                if (m_ws.m_ctx.agentState == StatusEnum.INCOMINGCALL && router.displayScreenPopOnAnswer)
+                                {
+                                    router.ShowScreenPop(m_ws.m_ctx, m_ws);
+                                }
                                 ErrorLabel.Content = string.Empty;
                                 HandleApplicationVersionCheck();
                             }

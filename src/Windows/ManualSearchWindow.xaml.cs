@@ -393,8 +393,7 @@ namespace ConConnect.Windows
             }
             else
             {
-                // ManualSearchWindow cannot itself be a ScreenPopWindow, so this branch never
-                // returns early.
+                // A hidden screen pop opens a fresh manual search instead of expanding.
                 if ((object)this is ScreenPopWindow)
                 {
                     router.ShowManualSearch(m_ws.m_ctx, m_ws);
@@ -432,7 +431,7 @@ namespace ConConnect.Windows
         /// Clears old results first, then yields at Loaded priority so the label is drawn before
         /// the blocking search starts.
         /// </summary>
-        private async void ShowSearchingLabelAndSearchPatients()
+        protected async void ShowSearchingLabelAndSearchPatients()
         {
             await EmptyDataGridValues();
 
