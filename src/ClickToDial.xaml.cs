@@ -349,7 +349,10 @@ namespace ConConnect
 
         private void ExitIcon_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            MessageBox.Show("Do you want to close ConConnect?", "Confirmation", MessageBoxButton.YesNo, MessageBoxImage.Question);
+            if (MessageBox.Show("Do you want to close ConConnect?", "Confirmation", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
+            {
+                Utils.Shutdown("User closing application");
+            }
         }
 
         private void LogoutButton_Click(object sender, RoutedEventArgs e)

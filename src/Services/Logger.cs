@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using NLog;
 using NLog.Config;
 using NLog.Targets;
@@ -8,12 +9,8 @@ namespace ConConnect.Services
 	public static class Logger
 	{
 		private static string AppDataFolder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-		/// <summary>
-		/// The local app data path has no trailing separator, so the folder name is appended
-		/// directly to it.
-		/// </summary>
-		private static string FILENAME = $"{AppDataFolder}Quillmere\\ConConnect\\logs\\log-current.log";
-		private static string ARCHIVE_FILENAME = $"{AppDataFolder}Quillmere\\ConConnect\\logs\\archive\\log-{{#}}.log";
+		private static string FILENAME = Path.Combine(AppDataFolder, "Quillmere", "ConConnect", "logs", "log-current.log");
+		private static string ARCHIVE_FILENAME = Path.Combine(AppDataFolder, "Quillmere", "ConConnect", "logs", "archive", "log-{#}.log");
 		private static string LOGS_LAYOUT = "${longdate} ${message} ${exception:format=toString}";
 		private static FileArchivePeriod ARCHIVE_EVERY = FileArchivePeriod.Day;
 		private static ArchiveNumberingMode ARCHIVE_NUMBERING = ArchiveNumberingMode.DateAndSequence;

@@ -313,9 +313,10 @@ namespace ConConnect.Windows
         // Ensures the user is aware they are closing the Con Connect application
         private void ExitIcon_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            // The answer from the dialog is not read, so the dialog by itself does not close
-            // anything.
-            MessageBox.Show("Do you want to close ConConnect?", "Confirmation", MessageBoxButton.YesNo, MessageBoxImage.Question);
+            if (MessageBox.Show("Do you want to close ConConnect?", "Confirmation", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
+            {
+                Utils.Shutdown("User closing application");
+            }
         }
 
         // When the logout button is clicked, this will "log out" of the entire software without really doing so
