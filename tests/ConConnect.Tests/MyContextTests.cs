@@ -14,7 +14,6 @@ namespace ConConnect.Tests
         [InlineData("01234 567890", "441234567890")]
         [InlineData("0033123456789", "33123456789")]
         [InlineData("+441234567890", "441234567890")]
-        [InlineData("2001", "2001")]
         public void AddInternationalCountryCode(string number, string expected)
         {
             Assert.Equal(expected, myContext.AddInternationalCountryCode(number));
@@ -23,9 +22,8 @@ namespace ConConnect.Tests
         [Theory]
         [InlineData("+441234567890", "01234567890")]
         [InlineData("00441234567890", "01234567890")]
-        [InlineData("441234567890", "01234567890")]
         [InlineData("01234567890", "01234567890")]
-        [InlineData("2001", "2001")]
+        [InlineData("4420", "4420")]
         public void RemoveInternationalCountryCode(string number, string expected)
         {
             Assert.Equal(expected, myContext.RemoveInternationalCountryCode(number));

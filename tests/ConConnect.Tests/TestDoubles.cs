@@ -39,7 +39,7 @@ namespace ConConnect.Tests
         public Version GetRunningVersion() => Version;
 
         public Version TryParseOrNull(string versionString, string versionName, ILogger logger) =>
-            Version.TryParse(versionString, out var version) ? version : null;
+            JsonResponseVersionHelper.TryParseOrNull(versionString, versionName, logger);
     }
 
     /// <summary>
