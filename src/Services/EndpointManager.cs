@@ -187,7 +187,7 @@ namespace ConConnect.Services
             {
                 // Discovery values override settings. When discovery came from storage they are
                 // the settings values anyway.
-                var res = TryLoginAndSetEndpointWithRetry(SavedDomain, userName, password, companyId, discovery?.LoginRetries ?? settingsProvider.LoginRetries, discovery?.LoginTimeout ?? settingsProvider.LoginTimeout);
+                var res = TryLoginAndSetEndpointWithRetry(SavedDomain, userName, password, companyId, discovery?.LoginRetries > 0 ? discovery.LoginRetries : settingsProvider.LoginRetries, discovery?.LoginTimeout > 0 ? discovery.LoginTimeout : settingsProvider.LoginTimeout);
                 lastResult = res;
                 if (res.IsSuccess)
                 {
@@ -210,8 +210,8 @@ namespace ConConnect.Services
                 var discoveredRes = TryDomainInfosWithRetries(
                     discoveredDomainInfos,
                     userName, password, companyId,
-                    discovery?.LoginRetries ?? settingsProvider.LoginRetries,
-                    discovery?.LoginTimeout ?? settingsProvider.LoginTimeout,
+                    discovery?.LoginRetries > 0 ? discovery.LoginRetries : settingsProvider.LoginRetries,
+                    discovery?.LoginTimeout > 0 ? discovery.LoginTimeout : settingsProvider.LoginTimeout,
                     triedDomains);
                 lastResult = discoveredRes;
                 if (discoveredRes != null && discoveredRes.IsSuccess)

@@ -63,6 +63,25 @@ namespace ConConnect.Tests
         }
 
         [Fact]
+        public void DiscoveryWithoutRetriesOrTimeoutUsesTheSettingsValues()
+        {
+            var settings = new TestSettingsProvider
+            {
+                DiscoveryEndpoint = "https://discovery.example/acme/ConConnect",
+                SavedDomainJson = "{\"domain\":\"d.example\"}",
+            };
+            settings.Domains.Add("configured.example");
+            var http = new FakeHttpService
+            {
+                OnGet = url => (HttpStatusCode.OK, "{\"con_connect\":{\"domains\":[{\"domain\":\"d.example\",\"description\":\"D\"}]}}"),
+                OnPost = url => url.StartsWith("http://d.example/") ? (HttpStatusCode.OK, Token) : (HttpStatusCode.BadRequest, null),
+            };
+            var manager = new EndpointManager(http, settings, new TestVersionProvider());
+
+            Assert.True(manager.FindWorkingEndpointAndLogin("agent", "secret", "acme").IsSuccess);
+        }
+
+        [Fact]
         public void AFailedDiscoveryFallsBackToTheStoredDiscoveredDomains()
         {
             var settings = new TestSettingsProvider
