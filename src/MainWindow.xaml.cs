@@ -55,6 +55,7 @@ namespace ConConnect
 
             this.connectionManager = connectionManager;
             this.connectionManager.OnCcConnectionStatusChange += OnCcConnectionStatusChanged;
+            this.connectionManager.OnAltatecConnectionStatusChange += OnAltatecConnectionStatusChanged;
 
             // This runs InitializeComponent a second time. Every control named below already
             // exists after the first call.
@@ -703,6 +704,10 @@ namespace ConConnect
                 this.PasswordBox.Visibility = Visibility.Visible;
             }
         }
+        private void OnAltatecConnectionStatusChanged(object sender, AltatecConnectionStatusChangeEventArgs e)
+        {
+            ALTATECCircle.Fill = new SolidColorBrush(ConnectionStatusManager.AltatecStatusToColor(e.Status));
+        }
         private void OnCcConnectionStatusChanged(object sender, ContactCentreConnectionStatusChangeEventArgs e)
         {
             this.Dispatcher.BeginInvoke(new Action(() =>
@@ -993,6 +998,7 @@ namespace ConConnect
                 if (connectionManager != null)
                 {
                     connectionManager.OnCcConnectionStatusChange -= OnCcConnectionStatusChanged;
+                    connectionManager.OnAltatecConnectionStatusChange -= OnAltatecConnectionStatusChanged;
                 }
                 
                 aTimer?.Stop();
