@@ -248,8 +248,8 @@ namespace ConConnect.Services
 
         /// <summary>
         /// Each round tries every domain in parallel with one attempt each, so retries counts
-        /// rounds. For example, 3 domains and retries = 2 give up to 6 logins. Every success is
-        /// saved, so with several successes in one round SavedDomain holds whichever wrote last.
+        /// rounds. For example, 3 domains and retries = 2 give up to 6 logins. With several
+        /// successes in one round the first in list order is returned, and only it is saved.
         /// </summary>
         private EndPointResult TryDomainInfosWithRetries(List<DomainInfo> domainInfos,
             string userName, string password, string companyId,
@@ -261,6 +261,7 @@ namespace ConConnect.Services
             {
                 var results = domainInfos
                     .AsParallel()
+                    .AsOrdered()
                     .Select(domainInfo =>
                     {
                         // HashSet is not thread-safe, so the PLINQ workers lock around Add.
@@ -268,15 +269,15 @@ namespace ConConnect.Services
                         {
                             triedDomains.Add(domainInfo.Domain);
                         }
-                        return TryLoginAndSetEndpointWithRetry(domainInfo, userName, password, companyId, 1, timeout);
+                        return TryLoginWithRetry(domainInfo.Domain, userName, password, companyId, 1, timeout);
                     })
                     .ToList();
 
-                // Without AsOrdered, PLINQ result order is not tied to list order, so "first" and
-                // "last" pick arbitrary matches.
+                // AsOrdered keeps the results in list order, so results[i] belongs to domainInfos[i].
                 var success = results.FirstOrDefault(r => r != null && r.IsSuccess);
                 if (success != null)
                 {
+                    SavedDomain = domainInfos[results.IndexOf(success)];
                     return success;
                 }
 

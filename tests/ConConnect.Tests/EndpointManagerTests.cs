@@ -3,6 +3,7 @@ using System.Configuration;
 using System.IO;
 using System.Net;
 using System.Linq;
+using System.Threading;
 using ConConnect.Services;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -98,6 +99,39 @@ namespace ConConnect.Tests
 
             Assert.True(manager.FindWorkingEndpointAndLogin("agent", "secret", "acme").IsSuccess);
             Assert.Equal("stored.example", manager.SavedDomain.Domain);
+        }
+
+        [Fact]
+        public void WhenSeveralDomainsAcceptTheLoginTheFirstListedIsReturnedAndSaved()
+        {
+            var settings = new TestSettingsProvider();
+            settings.Domains.Add("first.example");
+            settings.Domains.Add("second.example");
+            // The second domain answers after the first, so it is the last to succeed.
+            var firstCalled = new ManualResetEventSlim();
+            var http = new FakeHttpService
+            {
+                OnPost = url =>
+                {
+                    string domain = new Uri(url).Host;
+                    if (domain == "first.example")
+                    {
+                        firstCalled.Set();
+                    }
+                    else
+                    {
+                        firstCalled.Wait(5000);
+                        Thread.Sleep(200);
+                    }
+                    return (HttpStatusCode.OK, "{\"token\":\"" + domain + "\"}");
+                },
+            };
+            var manager = new EndpointManager(http, settings, new TestVersionProvider());
+
+            EndPointResult result = manager.FindWorkingEndpointAndLogin("agent", "secret", "acme");
+
+            Assert.Equal("first.example", result.LoginResponse.token);
+            Assert.Equal("first.example", manager.SavedDomain.Domain);
         }
 
         [Theory]
