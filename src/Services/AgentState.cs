@@ -88,12 +88,13 @@ namespace ConConnect.Services
         }
 
         /// <summary>
-        /// For OFFLINE and UNAVAILABLE the file name is null, so the URI ends at "Resources/" and
-        /// points to no file.
+        /// For OFFLINE and UNAVAILABLE the file name is null, so there is no icon and the URI is
+        /// null.
         /// </summary>
         public static Uri SetIconForAgentStatus(int agentstatus)
         {
-            return new Uri("pack://application:,,,/Resources/" + GetIconFileNameForAgentStatus(agentstatus), UriKind.Absolute);
+            string fileName = GetIconFileNameForAgentStatus(agentstatus);
+            return fileName == null ? null : new Uri("pack://application:,,,/Resources/" + fileName, UriKind.Absolute);
         }
 
         /// <summary>
@@ -161,8 +162,7 @@ namespace ConConnect.Services
 
         /// <summary>
         /// Tray icon lookup. It differs from the image lookup only for AVAILABLE and for break
-        /// reasons above 1000, which get .ico files. MS_TEAMS_BUSY and MS_TEAMS_DND have no case
-        /// here and so fall to the grey block picture.
+        /// reasons above 1000, which get .ico files.
         /// </summary>
         public static string GetIconFileNameForAgentStatus(int agentstatus)
         {
@@ -202,6 +202,10 @@ namespace ConConnect.Services
                 case XSI_LINE_BUSY:
                     return "XSI-line-busy.png";
                 case XSI_LINE_DND:
+                    return "do_not_disturb_gray_icon.png";
+                case MS_TEAMS_BUSY:
+                    return "XSI-line-busy.png";
+                case MS_TEAMS_DND:
                     return "do_not_disturb_gray_icon.png";
 
                 case HANDLING_EMAIL:

@@ -14,5 +14,11 @@ namespace ConConnect.Tests
         {
             Assert.Equal(expected, AgentState.GetAgentStatusText(state, LogManager.CreateNullLogger()));
         }
+
+        [Fact]
+        public void AStateWithoutATrayIconGivesNoIconUri()
+        {
+            Assert.Null(AgentState.SetIconForAgentStatus(AgentState.OFFLINE));
+        }
     }
 }
