@@ -202,6 +202,13 @@ namespace ConConnect
                 Logger.GenLogger.Warn("LogOnAndGetToken exception:", o);
                 retVal = false;
             }
+            catch (Exception e)
+            {
+                // Any other failure of the endpoint search, such as a login answer that is not
+                // JSON, is a failed login that ConnectionManager reports and retries.
+                Logger.GenLogger.Warn(e);
+                retVal = false;
+            }
 
             return retVal;
         }
@@ -228,9 +235,10 @@ namespace ConConnect
                 // Set the content length of the string being posted.
                 request.ContentLength = byteArray.Length;
 
-                Stream requestStream = request.GetRequestStream();
-                requestStream.Write(byteArray, 0, byteArray.Length);
-                requestStream.Close();
+                using (Stream requestStream = request.GetRequestStream())
+                {
+                    requestStream.Write(byteArray, 0, byteArray.Length);
+                }
 
                 // Get the response
                 response = request.GetResponse() as HttpWebResponse;
@@ -619,12 +627,13 @@ namespace ConConnect
                 }
 
                 // m_Disconnect is set by SafeCloseWebSocket, so a disconnect the user asked for
-                // reports None and is not retried.
+                // reports None, not Failed, and is not retried.
                 if (m_Disconnect == true)
                 {
                     connectionManager.ContactCentreConnectionStatusChanged(ContactCentreConnectionStatus.None);
                     m_Disconnect = false;
                     retry = false;
+                    return retry;
                 }
 
                 // In both of these branches retry becomes false. ConnectionManager then treats the
@@ -634,8 +643,8 @@ namespace ConConnect
                     connectionManager.ContactCentreConnectionStatusChanged(ContactCentreConnectionStatus.None);
                     retry = false;
                 }
-                // Failed is reported after every session end, including after None was reported
-                // just above.
+                // Failed is reported after every other session end, including after None was
+                // reported just above.
                 connectionManager.ContactCentreConnectionStatusChanged(ContactCentreConnectionStatus.Failed);
             }
             // This also returns true when ConnectWebSocket fails, so ConnectionManager waits and
@@ -845,8 +854,9 @@ namespace ConConnect
                     {
                         try
                         {
-                           // Add timeout for WebSocket close with proper disposal
-                            await Task.WhenAny(
+                           // Add timeout for WebSocket close with proper disposal. This is waited
+                           // for, not awaited, so the mutex is released on the thread that took it.
+                            Task.WhenAny(
                                 Task.Run(() => {
                                     m_Disconnect = true;
                                     // CloseAsync is started but not awaited inside Task.Run. The
@@ -854,7 +864,7 @@ namespace ConConnect
                                     m_ws.CloseAsync(WebSocketCloseStatus.NormalClosure, "Closed by user", cts.Token);
                                 }),
                                 Task.Delay(WebSocketTimeouts.WebSocketCloseDelay)
-                            );
+                            ).Wait();
                         }
                         finally
                         {
