@@ -35,16 +35,15 @@ namespace ConConnect.Services.ConnectionStatus
         public HttpStatusCode HttpStatusCode
         {
             get => httpStatusCode;
-            // A non-OK code first switches the contact-centre state to HttpStatusCode and raises
-            // its event, and only then stores the code; handlers therefore still read the previous
-            // HttpStatusCode while the event runs.
+            // The code is stored first, and a non-OK code then switches the contact-centre state
+            // to HttpStatusCode and raises its event, so handlers read the new HttpStatusCode.
             set
             {
+                httpStatusCode = value;
                 if (value != HttpStatusCode.OK)
                 {
                     ContactCentreConnectionStatusChanged(ContactCentreConnectionStatus.HttpStatusCode);
                 }
-                httpStatusCode = value;
             }
         }
 
@@ -123,6 +122,8 @@ namespace ConConnect.Services.ConnectionStatus
                 case ContactCentreConnectionStatus.Connected:
                     return System.Windows.Media.Colors.LimeGreen;
                 case ContactCentreConnectionStatus.NoValidDomain:
+                    return System.Windows.Media.Colors.Red;
+                case ContactCentreConnectionStatus.CouldNotObtainConnectionDetails:
                     return System.Windows.Media.Colors.Red;
                 default:
                     return System.Windows.Media.Colors.Gray;
