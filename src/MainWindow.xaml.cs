@@ -329,7 +329,8 @@ namespace ConConnect
         /// <summary>
         /// Polling loop. Every UIUpdatePeriodMillis it runs one update on the UI scheduler and
         /// waits for it, so no two updates ever overlap. Cancelling or disposing m_cts ends the
-        /// loop through the exceptions caught below.
+        /// loop through the exceptions caught below; any other error in a tick is logged and the
+        /// loop goes on.
         /// </summary>
         private void BackgroundUIUpdater(TaskScheduler uiScheduler)
         {
@@ -473,7 +474,7 @@ namespace ConConnect
                                 OldState = LabelAgentStateText.Content.ToString();
                             }
                         }
-                    }, m_cts?.Token ?? CancellationToken.None, uiScheduler).Wait();
+                    }, m_cts?.Token ?? CancellationToken.None, uiScheduler).GetAwaiter().GetResult();
                 }
                 catch (ObjectDisposedException)
                 {
@@ -484,6 +485,10 @@ namespace ConConnect
                 {
                     Log.Debug("BackgroundUIUpdater: Operation cancelled by user or system, stopping background UI updates");
                     break;
+                }
+                catch (Exception ex)
+                {
+                    Log.Error(ex, "BackgroundUIUpdater: error in a UI update");
                 }
             }
         }
@@ -680,8 +685,9 @@ namespace ConConnect
         private void LogoutButton_Click(object sender, RoutedEventArgs e)
         {
             Logger.GenLogger.Info("calling shutdown - from LogoutButton_Click");
-            // Logout starts a new copy of the program and then shuts this one down.
-            System.Diagnostics.Process.Start(Application.ResourceAssembly.Location);
+            // Logout shuts this copy down and starts a new one as it exits, so the new copy does
+            // not find this one still running and quit.
+            Application.Current.Exit += (s, a) => System.Diagnostics.Process.Start(Application.ResourceAssembly.Location);
             Utils.Shutdown("User closing application");
             
         }
@@ -926,11 +932,15 @@ namespace ConConnect
         }
 
         /// <summary>
-        /// Uses the queue selected in the combo box. If no queues are loaded, SelectedIndex is -1
-        /// and the indexer throws.
+        /// Uses the queue selected in the combo box. Nothing is dialled until the queues are
+        /// loaded, because before that there is no session or selected queue.
         /// </summary>
         void DialNumber(string phoneNumber)
         {
+            if (!m_queues_loaded)
+            {
+                return;
+            }
             int queueId = m_ws.m_ctx.myQueues[QueueComboBox.SelectedIndex].id;
             router.numberBeingCalled = phoneNumber;
             // The log keeps the number with its last 3 characters hidden.
