@@ -291,7 +291,7 @@ namespace ConConnect
             Mouse.OverrideCursor = Cursors.Wait;
             refreshPatient();
             SetCallButtons();
-            Mouse.OverrideCursor = Cursors.Arrow;
+            Mouse.OverrideCursor = null;
         }
 
         public void refreshPatient()
@@ -357,8 +357,9 @@ namespace ConConnect
 
         private void LogoutButton_Click(object sender, RoutedEventArgs e)
         {
-            // Starts a new instance of this executable. This window is not closed here.
-            System.Diagnostics.Process.Start(System.Windows.Application.ResourceAssembly.Location);
+            // Shuts this copy down and starts a new instance of this executable as it exits.
+            Application.Current.Exit += (s, a) => System.Diagnostics.Process.Start(System.Windows.Application.ResourceAssembly.Location);
+            Utils.Shutdown("User closing application");
         }
 
         private void CallButton_Click(object sender, RoutedEventArgs e)
@@ -386,7 +387,7 @@ namespace ConConnect
                     // The patient is re-read from ALTATEC before expanding, so the shown window has
                     // current details.
                     window.RefreshAltatecPatient();
-                    Mouse.OverrideCursor = Cursors.Arrow;
+                    Mouse.OverrideCursor = null;
                     Animations.ShowFormAnimation(router, this, ClickToDialWindow.HeightProperty);
                 }
                 else
