@@ -37,8 +37,9 @@ namespace ConConnect.Windows
         private static readonly Regex _regex = new Regex("[^0-9+]+"); //regex that matches disallowed text
         private readonly ConnectionStatusManager connectionManager;
         /// <summary>
-        /// Index of the last row whose patient was switched in successfully; a failed switch
-        /// reselects this row.
+        /// Index of the last row of the current results whose patient was switched in
+        /// successfully, or -1 before any; a failed switch reselects this row or clears the
+        /// selection.
         /// </summary>
         private int m_PrevRowIndex;
         private Router router;
@@ -262,11 +263,12 @@ namespace ConConnect.Windows
             Mouse.OverrideCursor = Cursors.Arrow;
 
             // On failure the previous row is reselected; that raises the selection event again,
-            // where the index check stops a second swap.
+            // where the index check stops a second swap. With no previous row the selection is
+            // cleared, which the handler ignores.
             if (!altatecOutcomeSwap.success)
             {
                 // Undo the click for the unswitched patient - the error message has already been displayed
-                object patient = PatientsDataGrid.Items[m_PrevRowIndex];
+                object patient = m_PrevRowIndex < 0 ? null : PatientsDataGrid.Items[m_PrevRowIndex];
                 PatientsDataGrid.SelectedItem = patient;
                 return false;
             }
@@ -286,6 +288,8 @@ namespace ConConnect.Windows
             {
                 observableCollection.Add(patients[i]);
             }
+            // No row of the new results has been switched in yet.
+            m_PrevRowIndex = -1;
             // Setting DataContext rebinds the grid through its ItemsSource binding, replacing the
             // previous results.
             PatientsDataGrid.DataContext = observableCollection;
@@ -322,8 +326,9 @@ namespace ConConnect.Windows
         // When the logout button is clicked, this will "log out" of the entire software without really doing so
         private void LogoutButton_Click(object sender, RoutedEventArgs e)
         {
-            // This starts a new instance of the .exe
-            System.Diagnostics.Process.Start(Application.ResourceAssembly.Location);
+            // This shuts this copy down and starts a new instance of the .exe as it exits
+            Application.Current.Exit += (s, a) => System.Diagnostics.Process.Start(Application.ResourceAssembly.Location);
+            Utils.Shutdown("User closing application");
         }
 
         //Handle both dialling the number and searching the number
