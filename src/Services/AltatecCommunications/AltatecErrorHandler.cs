@@ -31,7 +31,7 @@ namespace ConConnect.Services.AltatecCommunications
             else
             {
                 altatecOutcome.success = false;
-                altatecOutcome.altatecErrorDetails = CreateErrorDetailsBasedOnErrorType(altatecErrorTypeAndExplanation.errorType, errorDescriptionFromAltatec, extraExplanationForUser);
+                altatecOutcome.altatecErrorDetails = CreateErrorDetailsBasedOnErrorType(altatecErrorTypeAndExplanation.errorType, errorDescriptionFromAltatec, altatecErrorTypeAndExplanation.extraExplanationForUser);
             }
             return altatecOutcome;
         }

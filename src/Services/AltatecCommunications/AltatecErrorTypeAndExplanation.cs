@@ -7,7 +7,7 @@ namespace ConConnect.Services.AltatecCommunications
     {
         public AltatecErrorType errorType { get; set; }
         /// <summary>
-        /// Not read by the error handler.
+        /// Shown after the error message, e.g. the raw code of an unknown outcome.
         /// </summary>
         public string extraExplanationForUser { get; set; }
     }

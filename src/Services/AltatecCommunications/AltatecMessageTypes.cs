@@ -32,6 +32,7 @@ namespace ConConnect.Services.AltatecCommunications
         NoPatientsFound,
         SwapPatientFailed,
         SwapPatientAltatecWebNotRunning,
+        UnhandledSwapPatientError,
         InitializeFailed,
         GetCurrentPatientIDFailed,
         GetMatchedPatientsFailed

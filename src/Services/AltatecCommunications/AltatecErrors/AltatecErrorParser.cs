@@ -153,9 +153,7 @@ namespace ConConnect.Services.AltatecCommunications.AltatecErrors
                     errorType = AltatecErrorType.SwapPatientAltatecWebNotRunning;
                     break;
                 default:
-                    // Unknown swap codes are reported with the initialisation error type, not a
-                    // swap-specific one.
-                    errorType = AltatecErrorType.UnhandledInitializationError;
+                    errorType = AltatecErrorType.UnhandledSwapPatientError;
                     extraExplanationForUser = outcome.ToString();
                     break;
             }
