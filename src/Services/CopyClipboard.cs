@@ -32,7 +32,7 @@ namespace ConConnect.Services
 
         /// <summary>
         /// Runs synchronously despite async. Clipboard access needs an STA thread, so one is
-        /// started and joined. Errors stay in threadEx. On error or non-text it returns the
+        /// started and joined. Errors are logged. On error or non-text it returns the
         /// previous ClipboardText, which starts empty.
         /// </summary>
         public async Task<string> getClipBoardValue()
@@ -60,19 +60,22 @@ namespace ConConnect.Services
             readThread.SetApartmentState(ApartmentState.STA);
             readThread.Start();
             readThread.Join();
+            if (threadEx != null)
+                Logger.GenLogger.Warn(threadEx, "Clipboard read failed");
             return ClipboardText;
         }
 
         /// <summary>
         /// Saves only the first matching format, in the order text, image, audio, file list. If
-        /// none matches, SavedClipboardFormat keeps its earlier value, and fields from earlier
-        /// saves are not cleared.
+        /// none matches or the read fails, SavedClipboardFormat is null, so no earlier snapshot
+        /// is restored.
         /// </summary>
         public async void StoreCurrentClipBoardValue()
         {
             Exception threadEx = null;
             // Start the child thread with the threaded procedure call.
             Thread readThread = new Thread(() => {
+                SavedClipboardFormat = null;
                 try
                 {
                     if (Clipboard.ContainsText())
@@ -105,6 +108,8 @@ namespace ConConnect.Services
             readThread.SetApartmentState(ApartmentState.STA);
             readThread.Start();
             readThread.Join();
+            if (threadEx != null)
+                Logger.GenLogger.Warn(threadEx, "Clipboard store failed");
         }
 
 
@@ -147,6 +152,8 @@ namespace ConConnect.Services
             readThread.SetApartmentState(ApartmentState.STA);
             readThread.Start();
             readThread.Join();
+            if (threadEx != null)
+                Logger.GenLogger.Warn(threadEx, "Clipboard restore failed");
         }
     }
 }
