@@ -106,8 +106,8 @@ namespace ConConnect.Services
 
                             oldMainWindow.DataContext = null;
                             oldMainWindow.Content = null; // Clear UI content
-                            // Hidden rather than closed, and the old window stays in the
-                            // application's window list.
+                            // Hidden here and closed once the new window is shown, so closing it
+                            // never closes the application's last window.
                             oldMainWindow.Hide(); // Hide before destruction
                             
                             Log.Debug("Old MainWindow cleaned up and hidden successfully");
@@ -196,6 +196,7 @@ namespace ConConnect.Services
                                 var newMainWindow = new MainWindow(new ConnectionStatusManager());
                                 Application.Current.MainWindow = newMainWindow;
                                 newMainWindow.Show();
+                                oldMainWindow?.Close();
                                 newMainWindow.Activate();
                                 newMainWindow.WindowState = WindowState.Normal;
                                 

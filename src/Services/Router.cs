@@ -158,17 +158,22 @@ namespace ConConnect.Services
 
         /// <summary>
         /// async void, so callers return before the old window is hidden. The new window is shown
-        /// first and the old one is hidden 200 ms later to avoid a moment with nothing on screen.
+        /// first and the old one is hidden 200 ms later to avoid a moment with nothing on screen,
+        /// unless a later switch has gone back to it.
         /// </summary>
         private async void SwitchToWindow(Window window)
         {
             Styling.SetStartPosition(window, activeForm);
 
+            Window previousForm = activeForm;
+            activeForm = window;
             window.Show();
             await Task.Delay(200);
 
-            activeForm.Hide();
-            activeForm = window;
+            if (previousForm != activeForm)
+            {
+                previousForm.Hide();
+            }
         }
 
         public void CloseScreenPop(bool ignoreThisCall = false)
