@@ -13,7 +13,8 @@ namespace ConConnect.Services
         {
             public IntPtr dwData;
             /// <summary>
-            /// Byte length plus one; for "ab" that is 4 bytes of UTF-16 plus 1, giving 5.
+            /// Byte length plus the two-byte terminator; for "ab" that is 4 bytes of UTF-16 plus 2,
+            /// giving 6.
             /// </summary>
             public int cbData;
 
@@ -45,7 +46,7 @@ namespace ConConnect.Services
             {
                 dwData = IntPtr.Zero,
                 lpData = message,
-                cbData = data.Length + 1
+                cbData = data.Length + 2
             };
 
             // A non-zero return is treated as failure here, so the receiving window must return

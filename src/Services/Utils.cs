@@ -133,7 +133,7 @@ namespace ConConnect.Services
 
 		private static void SafeCancelToken(CancellationTokenSource tokenSource)
 		{
-			if (tokenSource == null || tokenSource.Token == null)
+			if (tokenSource == null)
 			{
 				return;
 			}
