@@ -1,14 +1,5 @@
-using NLog;
-using System;
-
 namespace ConConnect.Services
 {
-    public interface IApplicationVersionProvider
-    {
-        Version GetRunningVersion();
-        Version TryParseOrNull(string versionString, string versionName, ILogger logger);
-    }
-
     /// <summary>
     /// Explicit values keep each result stable if members are reordered.
     /// </summary>
