@@ -19,7 +19,7 @@ namespace ConConnect.Services
 			// as the same application.
 			string processName = proc.ProcessName.Replace(".vshost", "");
 
-			Process? runningProcess = Process.GetProcesses().FirstOrDefault(x => 
+			Process runningProcess = Process.GetProcesses().FirstOrDefault(x => 
 				(x.ProcessName == processName || x.ProcessName == proc.ProcessName || 
 				 x.ProcessName == proc.ProcessName + ".vshost") && x.Id != proc.Id);
 

@@ -19,7 +19,7 @@ namespace ConConnect.Services
             public int cbData;
 
             [MarshalAs(UnmanagedType.LPWStr)]
-            public string? lpData;
+            public string lpData;
         }
 
         /// <summary>
@@ -64,20 +64,20 @@ namespace ConConnect.Services
             {
                 try
                 {
-                    COPYDATASTRUCT? cds = (COPYDATASTRUCT?)Marshal.PtrToStructure<COPYDATASTRUCT>(lParam);
+                    COPYDATASTRUCT cds = Marshal.PtrToStructure<COPYDATASTRUCT>(lParam);
                     // The string is copied before returning because the struct memory only lives
                     // for the duration of the message.
-                    return String.Copy(cds!.Value.lpData);
+                    return String.Copy(cds.lpData);
                 }
                 catch
                 {
                     // Any marshalling failure yields null, as do messages other than WM_COPYDATA;
                     // callers must check for null.
-                    return null!;
+                    return null;
                 }
             }
 
-            return null!;
+            return null;
         }
     }
 }

@@ -193,7 +193,7 @@ namespace ConConnect.Services
 		/// Masks up to the last N characters in place; "07123456" becomes "07123***", and a text
 		/// shorter than N is fully masked.
 		/// </summary>
-		public static string HideLastCharacters(string? text, int numberOfCharsHidden = CHARS_HIDDEN_WHEN_LOGGING_INFORMATION)
+		public static string HideLastCharacters(string text, int numberOfCharsHidden = CHARS_HIDDEN_WHEN_LOGGING_INFORMATION)
 		{
 			if (text == null)
 			{

@@ -11,7 +11,7 @@ namespace ConConnect.Services
     /// </summary>
     internal class WebSocketHelper
     {
-        private readonly HttpWebRequestResponseData? requestResponseData;
+        private readonly HttpWebRequestResponseData requestResponseData;
 
         public WebSocketHelper(HttpWebRequestResponseData requestResponseData)
         {

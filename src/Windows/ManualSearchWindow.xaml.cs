@@ -400,7 +400,7 @@ namespace ConConnect.Windows
             else
             {
                 // A hidden screen pop opens a fresh manual search instead of expanding.
-                if ((object)this is ScreenPopWindow)
+                if (this is ScreenPopWindow)
                 {
                     router.ShowManualSearch(m_ws.m_ctx, m_ws);
                     return;

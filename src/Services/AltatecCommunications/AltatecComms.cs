@@ -79,7 +79,7 @@ namespace ConConnect.Services.AltatecCommunications
 
             // A result that is not a number or is too large becomes 0 and is only logged as a
             // warning.
-            int outcomeInt = intObjToInt((object)outcome, "outcome");
+            int outcomeInt = intObjToInt(outcome, "outcome");
 
             AltatecOutcome altatecOutcome = new AltatecOutcome(AltatecRequest.InitializeWithId, outcomeInt, (string)outcomeStr, AltatecErrorType.NoError, "");
             StoreLog("InitializeWithId() outcome " + outcomeInt.ToString());
@@ -98,7 +98,7 @@ namespace ConConnect.Services.AltatecCommunications
                 // Only a thrown exception is caught here; a failing code still reaches the outcome
                 // below with its parsed value.
                 patientAccessALTATECWeb.GetCurrentPatientID((string)sessionID, out ID, out resultDescription, out err);
-                outcomeInt = intObjToInt((object)err, "outcome");
+                outcomeInt = intObjToInt(err, "outcome");
             }
             catch (Exception e)
             {
@@ -125,7 +125,7 @@ namespace ConConnect.Services.AltatecCommunications
 
             object PatientDemographicStr = "";
             object ResultDescription1 = "";
-            object ResultStr = (object)0;
+            object ResultStr = 0;
             StoreLog("GetPatientDemographics()");
             // Unlike the other requests this call is not inside a try, so a COM exception
             // propagates to the caller.
@@ -214,7 +214,7 @@ namespace ConConnect.Services.AltatecCommunications
 
             try
             {
-                convertedInt = Convert.ToInt32((object)intToChange);
+                convertedInt = Convert.ToInt32(intToChange);
             }
             catch (System.FormatException)
             {
