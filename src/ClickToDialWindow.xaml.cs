@@ -1,7 +1,6 @@
 using ConConnect.Services;
 using ConConnect.Services.ConnectionStatus;
 using ConConnect.Services.AltatecCommunications;
-using Newtonsoft.Json;
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Threading;
@@ -245,9 +244,6 @@ namespace ConConnect
                 id = 1
             };
 
-            var jsos = JsonConvert.SerializeObject(dr);
-            // The dialRequest object is passed to sendMessage. The jsos string above is not what
-            // gets sent.
             this.m_ws.sendMessage(dr, true);
 
         }

@@ -1,7 +1,6 @@
 using AdysTech.CredentialManager;
 using ConConnect.Services;
 using ConConnect.Services.ConnectionStatus;
-using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
@@ -258,10 +257,8 @@ namespace ConConnect
         public void CCdial(string telno,int QueueID)
         {
             string ScrubbedTelno = myContext.StripChars(telno);
-            // The id is always 1 and the destination gets the international country code. The
-            // serialised json is not sent: sendMessage is given the request object.
+            // The id is always 1 and the destination gets the international country code.
             dialRequest dialrequest = new dialRequest { type = "outboundCall", destination = (myContext.AddInternationalCountryCode(ScrubbedTelno)), queueId = QueueID, id = 1};
-            var json = JsonConvert.SerializeObject(dialrequest);
             m_ws.sendMessage(dialrequest);
         }
 
@@ -273,7 +270,6 @@ namespace ConConnect
             if (m_ws.m_ctx.incomingCallId != null)
             {
                 DisconnectRequest dialrequest = new DisconnectRequest { type = "exitTimedStatus", callId = m_ws.m_ctx.incomingCallId, id = 1 };
-                var json = JsonConvert.SerializeObject(dialrequest);
                 m_ws.sendMessage(dialrequest, false);
             }
         }
@@ -283,7 +279,6 @@ namespace ConConnect
             if (m_ws.m_ctx.incomingCallId != null)
             {
                 DisconnectRequest dialrequest = new DisconnectRequest { type = "disconnectCall", callId = m_ws.m_ctx.incomingCallId, id = 1 };
-                var json = JsonConvert.SerializeObject(dialrequest);
                 m_ws.sendMessage(dialrequest, false);
             }
         }
@@ -311,7 +306,7 @@ namespace ConConnect
   
             // LongRunning gives the polling loop its own thread. The loop blocks on each tick, so
             // it must not sit on a thread-pool worker.
-            var t = Task.Factory.StartNew(() => 
+            Task.Factory.StartNew(() => 
             { 
                 BackgroundUIUpdater(uiScheduler);
             }, m_cts.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
@@ -867,8 +862,6 @@ namespace ConConnect
         /// </summary>
         private void DialHighlightedNumber()
         {
-            string ClipBoardCopy = string.Empty;
-
             var ccd = new Services.CopyClipboard();
             ccd.StoreCurrentClipBoardValue();
 
@@ -889,9 +882,7 @@ namespace ConConnect
             
             await copyTask.ConfigureAwait(false);
             copyTask.Wait();
-            string result = string.Empty;
-           result = await cc.getClipBoardValue();
-            return result;
+            return await cc.getClipBoardValue();
         }
 
         private void DisconnectButton_Click(object sender, RoutedEventArgs e)

@@ -1061,9 +1061,7 @@ namespace ConConnect
                         {
                             if (response.data.userOwnedItems.queues[i].allowOutbound == 1)
                             {
-                                Queue queue = new Queue();
-                                queue = response.data.userOwnedItems.queues[i];
-                                myQueues.Add(queue);
+                                myQueues.Add(response.data.userOwnedItems.queues[i]);
                             }
                         }
                         Logger.GenLogger.Info("Outdial queues added count: " + myQueues.Count.ToString());
@@ -1225,7 +1223,7 @@ namespace ConConnect
 
             try
             {
-                Uri u = new Uri(address);
+                new Uri(address);
             }
             catch (UriFormatException)
             {

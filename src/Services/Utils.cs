@@ -175,8 +175,7 @@ namespace ConConnect.Services
 		
 		public static string EditRegistrationDetails(Services.AltatecCommunications.Registration patientRecord)
 		{
-			string resultToLog = $"Patient {patientRecord.DBID}, Home Number: {HideLastCharacters(patientRecord.HomeTelephone, CHARS_HIDDEN_WHEN_LOGGING_INFORMATION)}, Mobile Number: {HideLastCharacters(patientRecord.Mobile, CHARS_HIDDEN_WHEN_LOGGING_INFORMATION)}";
-			return resultToLog;
+			return $"Patient {patientRecord.DBID}, Home Number: {HideLastCharacters(patientRecord.HomeTelephone, CHARS_HIDDEN_WHEN_LOGGING_INFORMATION)}, Mobile Number: {HideLastCharacters(patientRecord.Mobile, CHARS_HIDDEN_WHEN_LOGGING_INFORMATION)}";
 		}
 
 		public static string EditPatientsDetails(List<AltatecCommunications.Patient> patients)
