@@ -227,7 +227,7 @@ namespace ConConnect
 
             // Only a masked form of the number is logged. The last 3 characters are hidden, for
             // example "01234567890" is logged without its final "890".
-            Logger.StoreLog($"Placing Outbound Call from Queue {selectedQueueId} to number {Utils.HideLastCharacters(PhoneNumber, 3)}", LoggingEventFrom.CONTACT);
+            Logger.StoreLog($"Placing Outbound Call from Queue {selectedQueueId} to number {Utils.HideLastCharacters(PhoneNumber)}", LoggingEventFrom.CONTACT);
 
             this.CallCurrentPatient(selectedQueueId, PhoneNumber);
         }

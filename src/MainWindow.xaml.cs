@@ -67,9 +67,8 @@ namespace ConConnect
             CallButton.Visibility = Visibility.Hidden;
             this.SearchTaskbarButton.Visibility = Visibility.Hidden;
             SetBranding(Properties.Settings.Default.VanillaVersion);
-            // 101 is passed as the starting status code so that an icon is shown before any agent
-            // state has arrived.
-            AgentState.SetImageForAgentStatus(101, AgentStateIcon);
+            // UNAVAILABLE is the starting status until an agent state has arrived.
+            AgentState.SetImageForAgentStatus(AgentState.UNAVAILABLE, AgentStateIcon);
             endpointManager = ((App)Application.Current).EndpointManager;
             // GetRunningVersion may return null. The null-conditional then makes the label read
             // just "v".
@@ -403,7 +402,7 @@ namespace ConConnect
                                     if (hasConnected)
                                     {
                                         LabelAgentStateText.Content = UIStrings.RECONNECTING;
-                                        AgentState.SetImageForAgentStatus(-1, AgentStateIcon);
+                                        AgentState.SetImageForAgentStatus(AgentState.RECONNECTING, AgentStateIcon);
                                     }
                                     else
                                     {
@@ -562,13 +561,13 @@ namespace ConConnect
                 TelnoUX.Foreground = Brushes.Blue;
                 TelnoUX.Text = m_ws.m_ctx.incomingCli;
             }
-            else if (m_ws.m_ctx.agentState == 2)
+            else if (m_ws.m_ctx.agentState == AgentState.ALERTING)
             {
                 TelnoUX.FontWeight = FontWeights.UltraBold;
                 TelnoUX.Foreground = Brushes.Orange;
                 TelnoUX.Text = m_ws.m_ctx.incomingCli;
             }
-            else if (m_ws.m_ctx.agentState == 50)
+            else if (m_ws.m_ctx.agentState == AgentState.DIALLING_CONTACT)
             {
                 TelnoUX.FontWeight = FontWeights.UltraBold;
                 TelnoUX.Foreground = Brushes.Orange;
@@ -935,7 +934,7 @@ namespace ConConnect
             int queueId = m_ws.m_ctx.myQueues[QueueComboBox.SelectedIndex].id;
             router.numberBeingCalled = phoneNumber;
             // The log keeps the number with its last 3 characters hidden.
-            Logger.StoreLog("Placing Outbound Call from Queue " + queueId.ToString() + " to number " + Utils.HideLastCharacters(phoneNumber, 3), LoggingEventFrom.CONTACT);
+            Logger.StoreLog("Placing Outbound Call from Queue " + queueId.ToString() + " to number " + Utils.HideLastCharacters(phoneNumber), LoggingEventFrom.CONTACT);
             DialNumber(queueId, phoneNumber);
         }
 

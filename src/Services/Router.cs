@@ -141,7 +141,7 @@ namespace ConConnect.Services
             showingScreenPop = true;
 
             Logger.WriteLogSeparatorLine();
-            Logger.StoreLog("Showing Screen Pop window - incoming call" +" from number "+ Utils.HideLastCharacters(myContext.incomingCli, 3), LoggingEventFrom.CONTACT);
+            Logger.StoreLog("Showing Screen Pop window - incoming call" +" from number "+ Utils.HideLastCharacters(myContext.incomingCli), LoggingEventFrom.CONTACT);
             screenPopWindow = new ScreenPopWindow(this, myContext, m_ws, this.connectionManager);
 
             SwitchToWindow(screenPopWindow);

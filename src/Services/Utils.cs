@@ -217,13 +217,13 @@ namespace ConConnect.Services
 		/// <returns></returns>
 		public static bool CanPlaceCallsWithCurrentAgentStatus(MyWebSocket ws)
 		{
-			// States 0, 151, 152, 153 and any state of 1000 or more allow calling; all other
-			// values below 1000 do not.
-			return	ws.m_ctx.agentState == 0 ||
-					ws.m_ctx.agentState == 151 ||
-					ws.m_ctx.agentState == 153 ||
-					ws.m_ctx.agentState == 152 ||
-					!(ws.m_ctx.agentState < 1000); // The agent is not on a call - in Agent Administration the status is 0 - 999;
+			// Available, handling an email, chat or work item, and any break reason allow calling;
+			// all other states do not.
+			return	ws.m_ctx.agentState == AgentState.AVAILABLE ||
+					ws.m_ctx.agentState == AgentState.HANDLING_EMAIL ||
+					ws.m_ctx.agentState == AgentState.HANDLING_CHAT ||
+					ws.m_ctx.agentState == AgentState.HANDLING_WORK_ITEM ||
+					!(ws.m_ctx.agentState < AgentState.BREAK_REASONS_START_VALUE); // The agent is not on a call - in Agent Administration the status is 0 - 999;
 		}
     }
 

@@ -84,7 +84,7 @@ namespace ConConnect.Windows
             await Task.Delay(100);
 
             string phoneNumberText = PhoneNumberInsertedTextBox.Text;
-            Services.Logger.StoreLog("Manual search from user, number " + Utils.HideLastCharacters(phoneNumberText, 3),
+            Services.Logger.StoreLog("Manual search from user, number " + Utils.HideLastCharacters(phoneNumberText),
                 LoggingEventFrom.USER);
 
             // The number is sent with any international country code removed.
@@ -169,14 +169,14 @@ namespace ConConnect.Windows
                     {
                         //This ensures that the UI gets updated before we attempt to catch up
                         AgentNameLabel.Content = m_ws.agentName;
-                        // Agent state values outside 1 to 3 close the window back to login on the
-                        // next refresh.
+                        // Agent state values outside DIALLING to ON_CALL close the window back to
+                        // login on the next refresh.
                         LabelAgentStateText.Content = m_ws.m_ctx.agentState_name;
                         AgentState.SetImageForAgentStatus((int)m_ws.m_ctx.agentState, AgentStateIcon);
 
                         //If in the ManualSearchWindow they go back to logged out state, close them back to the login window
-                        if (m_context.agentState < 1 ||
-                            m_context.agentState > 3) { router.CloseScreenPop(false); }
+                        if (m_context.agentState < AgentState.DIALLING ||
+                            m_context.agentState > AgentState.ON_CALL) { router.CloseScreenPop(false); }
 
                     }, m_cts.Token, uiScheduler).Wait();
             }
