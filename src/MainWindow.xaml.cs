@@ -163,20 +163,20 @@ namespace ConConnect
         {
             if (argsInput == null) return;
             if (argsInput.Length == 0) return;
-            string[] separator = argsInput[0].Split(';');
+            string[] tokens = argsInput[0].Split(';');
             MainWindow mainWindow;
-            for (var i = 0; i < separator.Length; i++)
+            for (var i = 0; i < tokens.Length; i++)
             {
                 // The main window is looked up again for each token. If it is not yet a
                 // MainWindow, every token is dropped.
                 mainWindow = Application.Current?.MainWindow as MainWindow;
                 if (mainWindow != null)
                 {
-                    if (separator[i] == "config")
+                    if (tokens[i] == "config")
                     {
                         mainWindow.SettingsButton.Visibility = Visibility.Visible;
                     }
-                    else if (separator[i] == "autologin")
+                    else if (tokens[i] == "autologin")
                     {
                         mainWindow.AutoLogon.Content = "true";
                     }
@@ -185,19 +185,19 @@ namespace ConConnect
                         // "queue=" is tested first. A token such as "tel:a=b" splits on '=' into
                         // "tel:a" and "b", which is not "queue", so it still reaches the tel
                         // branch.
-                        var temp = separator[i].Split('=');
-                        if (temp.Length > 1 && temp[0] == "queue")
+                        var parts = tokens[i].Split('=');
+                        if (parts.Length > 1 && parts[0] == "queue")
                         {
-                            mainWindow.TargetQueue.Content = DecodeUrlString(temp[1]);
+                            mainWindow.TargetQueue.Content = DecodeUrlString(parts[1]);
                         }
                         else
                         {
                             // Only the text after the first ':' is kept. "tel:12:34" keeps "12"
                             // only.
-                            temp = separator[i].Split(':');
-                            if (temp.Length > 1 && temp[0] == "tel")
+                            parts = tokens[i].Split(':');
+                            if (parts.Length > 1 && parts[0] == "tel")
                             {
-                                mainWindow.Telno.Text = myContext.StripChars(DecodeUrlString(temp[1]));
+                                mainWindow.Telno.Text = myContext.StripChars(DecodeUrlString(parts[1]));
                             }
                         }
                     }
@@ -268,8 +268,8 @@ namespace ConConnect
             // otherwise this throws.
             if (m_ws.m_ctx.incomingCallId != null)
             {
-                DisconnectRequest dialrequest = new DisconnectRequest { type = "exitTimedStatus", callId = m_ws.m_ctx.incomingCallId, id = 1 };
-                m_ws.sendMessage(dialrequest, false);
+                DisconnectRequest disconnectRequest = new DisconnectRequest { type = "exitTimedStatus", callId = m_ws.m_ctx.incomingCallId, id = 1 };
+                m_ws.sendMessage(disconnectRequest, false);
             }
         }
         // Function to Disconnect from the Call
@@ -277,8 +277,8 @@ namespace ConConnect
         {
             if (m_ws.m_ctx.incomingCallId != null)
             {
-                DisconnectRequest dialrequest = new DisconnectRequest { type = "disconnectCall", callId = m_ws.m_ctx.incomingCallId, id = 1 };
-                m_ws.sendMessage(dialrequest, false);
+                DisconnectRequest disconnectRequest = new DisconnectRequest { type = "disconnectCall", callId = m_ws.m_ctx.incomingCallId, id = 1 };
+                m_ws.sendMessage(disconnectRequest, false);
             }
         }
 

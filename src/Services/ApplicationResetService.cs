@@ -153,14 +153,14 @@ namespace ConConnect.Services
                     // Clear static references in MainWindow using reflection
                     try
                     {
-                        var hotKeyType = typeof(MainWindow);
+                        var mainWindowType = typeof(MainWindow);
                         // Static fields are reached by name; a renamed field is skipped without
                         // error because of the null-conditional calls.
-                        var windowHandleField = hotKeyType.GetField("WindowHandle", 
+                        var windowHandleField = mainWindowType.GetField("WindowHandle", 
                             BindingFlags.Static | BindingFlags.Public);
                         windowHandleField?.SetValue(null, IntPtr.Zero);
                         
-                        var screenPopTimerField = hotKeyType.GetField("aTimer", 
+                        var screenPopTimerField = mainWindowType.GetField("aTimer", 
                             BindingFlags.Static | BindingFlags.Public);
                         var screenPopTimer = screenPopTimerField?.GetValue(null) as System.Timers.Timer;
                         screenPopTimer?.Stop();

@@ -120,7 +120,7 @@ namespace ConConnect.Services
         {
             Exception threadEx = null;
             // Start the child thread with the threaded procedure call.
-            Thread readThread = new Thread(() => {
+            Thread writeThread = new Thread(() => {
                 try
                 {
                     // Clear current clipboard content.
@@ -149,9 +149,9 @@ namespace ConConnect.Services
                     threadEx = ex;
                 }
             });
-            readThread.SetApartmentState(ApartmentState.STA);
-            readThread.Start();
-            readThread.Join();
+            writeThread.SetApartmentState(ApartmentState.STA);
+            writeThread.Start();
+            writeThread.Join();
             if (threadEx != null)
                 Logger.GenLogger.Warn(threadEx, "Clipboard restore failed");
         }

@@ -37,17 +37,17 @@ namespace ConConnect.Services
 				.LoadConfiguration(builder =>
 				{
 					// Catch API events related to ALTATEC Web requests and responses
-					builder.ForLogger("AltatecLogger").FilterMinLevel(logLevel).WriteTo(GetAltatecLogFileSettings());
+					builder.ForLogger("AltatecLogger").FilterMinLevel(logLevel).WriteTo(GetLogFileSettings());
 
 					// Catch other events that are not tied to ALTATEC Web API
-					builder.ForLogger("GenLogger").FilterMinLevel(logLevel).WriteTo(GetAltatecLogFileSettings());
+					builder.ForLogger("GenLogger").FilterMinLevel(logLevel).WriteTo(GetLogFileSettings());
 
 					// Also write logs to output console
 					builder.ForLogger().FilterMinLevel(logLevel).WriteToConsole();
 				});
 		}
 
-		private static FileTarget GetAltatecLogFileSettings()
+		private static FileTarget GetLogFileSettings()
 		{
 			FileTarget logFile = new()
 			{

@@ -107,7 +107,7 @@ namespace ConConnect.Services
             this.altatecComms.environmentEndpoint = environmentEndpoint;
         }
 
-        public void BackToForm1()
+        public void BackToMainWindow()
         {
             SwitchToWindow(mainWindow);
         }
@@ -188,7 +188,7 @@ namespace ConConnect.Services
 
             showingScreenPop = false;
             Logger.StoreLog("Closing Screen Pop window", LoggingEventFrom.CONTACT);
-            BackToForm1();
+            BackToMainWindow();
         }
     }
 }
