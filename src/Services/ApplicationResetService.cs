@@ -45,7 +45,7 @@ namespace ConConnect.Services
                 }
             }));
 
-            // 2. Close all windows
+            // Close all windows
             ShowLoginWindow();
         }
 
@@ -172,7 +172,7 @@ namespace ConConnect.Services
                         Log.Warn($"Failed to clear static references: {ex.Message}");
                     }
 
-                    // 3. Force garbage collection to clean up any remaining references
+                    // Force garbage collection to clean up any remaining references
                     // Force multiple GC cycles to ensure cleanup
                     for (int i = 0; i < 3; i++)
                     {
@@ -181,7 +181,7 @@ namespace ConConnect.Services
                     }
                     GC.Collect(); // Final cleanup
                     
-                    // 4. Create login window after a delay to ensure cleanup
+                    // Create login window after a delay to ensure cleanup
                     Task.Delay(200).ContinueWith(_ =>
                     {
                         Application.Current.Dispatcher.BeginInvoke(new Action(() =>

@@ -49,7 +49,7 @@ namespace ConConnect.Services
         }
         
         /// <summary>
-        /// Sets cookies for WebSocket#-sharp WebSocket, from the HTTP response data.
+        /// Sets cookies for a websocket-sharp WebSocket, from the HTTP response data.
         /// </summary>
         /// <param name="webSocketSharp">The WebSocketSharp WebSocket to configure</param>
         public void SetWebSocketSharpCookies(WebSocketSharp.WebSocket webSocketSharp)

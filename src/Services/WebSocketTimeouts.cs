@@ -9,7 +9,7 @@ namespace ConConnect.Services
     {
         /// <summary>
         /// Maximum time to wait for the WebSocket send mutex.
-        /// Prevents indefinite blocking when concurrent sends occur during shutdown (CWE-833).
+        /// Prevents indefinite blocking when concurrent sends occur during shutdown.
         /// </summary>
         public static readonly TimeSpan SendMutexTimeout = TimeSpan.FromMilliseconds(1000);
 
