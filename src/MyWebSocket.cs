@@ -991,7 +991,7 @@ namespace ConConnect
 
         private string CreateHeartbeatJson()
         {
-            RegisterRequest heartbeatRequest = new RegisterRequest()
+            Heartbeat heartbeatRequest = new Heartbeat()
             {
                 type = JSON_CMDTYPE_HEARTBEAT,
                 token = m_token
